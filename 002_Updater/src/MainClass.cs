@@ -14,7 +14,7 @@ namespace Updater
 
         public static bool flashgui = true;
 		public static bool isUpdateRunning = false;
-        public static bool skipSelfUpdate = true;
+        public static bool skipSelfUpdate = false;
 		static string appGuid = "4550FFF3-8318-CBE2-237C-529D07526C6F";
 
         public static string updateFileContent="";
@@ -101,7 +101,7 @@ namespace Updater
                 }
             }
 			UpdaterSettings.Initialize();
-            UpdaterSettings.GetCleanOldUpdaterfiles() ;
+            if (UpdaterSettings.GetCleanOldUpdaterfiles()) CleanOldUpdare();
 			if (UpdaterSettings.GetIsFlashGUIEnabled()) {
 				if (isFlashActivexInstalled())
 				{

@@ -57,7 +57,7 @@ namespace Updater
         public static string gameName = "GALLAVO";
         public static string gameClientDataDir = "GALLAVO_Data";
         public static string updaterExecutable = "ObleVia.exe";
-        public static string selfUpdaterExecutable = "GALLAVOSelfUpdater.exe";
+        public static string selfUpdaterExecutable = "GarriVia.exe";
         public static string flashGUIfile = "GALLAVOLauncher.swf";
         public static string curentLabael = "";
         public static int curentProgress = 0;

@@ -135,7 +135,6 @@ namespace Updater
             try
             {
                NatUtility.DeviceFound += DeviceFound;
-               NatUtility.DeviceLost += DeviceLost;
                NatUtility.StartDiscovery();
             }
             catch (Exception ex)
