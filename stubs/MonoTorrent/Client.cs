@@ -108,7 +108,7 @@ namespace MonoTorrent.Client
             get
             {
                 Dictionary<string, object> status = Status();
-                if (status == null || (string)status["status"] == "removed")
+                if (status == null || (string)status["status"] == "removed" || (string)status["status"] == "complete")
                 {
                     return TorrentState.Stopped;
                 }
@@ -231,7 +231,7 @@ namespace MonoTorrent.Client
                 "--dht-file-path=\"" + DhtEngine.NodeFile + "\"", "--bt-enable-lpd=" + (LocalPeerSearchEnabled ? "true" : "false"),
                 "--bt-require-crypto=" + (plainTextAllowed ? "false" : "true"), "--bt-min-crypto-level=" + (Settings.PreferEncryption ? "arc4" : "plain"),
                 "--seed-ratio=0.0", "--check-integrity=true", "--allow-overwrite=true", "--auto-file-renaming=false",
-                "--disk-cache=0", "--file-allocation=none", "--stop-with-process=" + Process.GetCurrentProcess().Id, "--quiet=true"
+                "--disk-cache=0", "--rpc-save-upload-metadata=false", "--file-allocation=none", "--stop-with-process=" + Process.GetCurrentProcess().Id, "--quiet=true"
             }))
             { UseShellExecute = false });
             for (int tries = 0; ; tries++)
