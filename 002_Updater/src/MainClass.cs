@@ -66,8 +66,9 @@ namespace Updater
 			}
 			else if (ConnectivityCheck.CheckUpdateServersConnection(UpdaterSettings.updateHostAlternativeDefaultValue, UpdaterSettings.updateFileDefaultValue))
 			{
-			    UpdaterSettings.SetUpdateHostNoInIWrite(UpdaterSettings.GetUpdateAlternativeHost());
-				UpdaterSettings.SetUpdateHost(UpdaterSettings.updateHostDefaultValue);
+			    UpdaterSettings.SetUpdateHostNoInIWrite(UpdaterSettings.updateHostAlternativeDefaultValue);
+				UpdaterSettings.SetUpdateAlternativeHost(UpdaterSettings.updateHostAlternativeDefaultValue);
+				ConnectivityCheck.isConnectivityOK = true;
 			}
 			else
 			{

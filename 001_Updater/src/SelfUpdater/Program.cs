@@ -89,7 +89,7 @@ namespace SelfUpdater
                                 {
                                     System.Console.WriteLine("skipping File{0}:", Updater.UpdaterSettings.selfUpdaterExecutable);
                                     Updater.UpdateInformaion.selfHashCheck = true;
-                                    break;
+                                    continue;
                                 }
                                 string targetPath = GetLocalTargetPath(Updater.UpdateInformaion.selfUpdateInformationFile[i]);
                                 System.Console.WriteLine("Downloading file " + Updater.UpdateInformaion.selfUpdateInformationFile[i]);
