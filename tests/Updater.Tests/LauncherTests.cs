@@ -163,7 +163,7 @@ public class LauncherTests : UpdaterFolder
         File.WriteAllText(Path.Combine(gameDir, "GALLAVO.exe"), "game");
         File.WriteAllBytes(Path.Combine(gameDir, "GALLAVO_Data", "level0.dat"), new byte[3000000]);
         File.WriteAllText(Path.Combine(selfDir, "GALLAVOUpdater.exe"), "launcher");
-        string serveSh = AppDomain.CurrentDomain.BaseDirectory;
+        string serveSh = typeof(LauncherTests).Assembly.Location;
         while (!File.Exists(Path.Combine(serveSh, "stubs/update-server/serve.sh")))
         {
             serveSh = Path.GetDirectoryName(serveSh);
