@@ -98,6 +98,10 @@ public class SelfUpdaterTests : UpdaterFolder
 
         Assert.False(UpdateInformaion.AlayzeUpdateFileContent("http Read error:The remote server returned an error: (404) Not Found."));
         Assert.False(UpdateInformaion.AlayzeUpdateFileContent("#SelfUpdate\n" + hash + " *a\n/*Section*/\n"));
+
+        Assert.True(UpdateInformaion.AlayzeUpdateFileContent("#SelfUpdate\n" + hash + "  GarriVia.exe\n" + hash + " *a.dll\n/*Section*/\n/*Section*/\n#HASHFILES=2\n" + hash + "  ../GALLAVO/GALLAVO.exe\nreadme *../GALLAVO/readme.txt\n"));
+        Assert.Equal(new[] { "a.dll" }, UpdateInformaion.selfUpdateInformationFile);
+        Assert.Empty(UpdateInformaion.gameUpdateInformationFile);
     }
 
     [Fact]

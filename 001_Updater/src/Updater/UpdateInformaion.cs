@@ -45,7 +45,7 @@ namespace Updater
                             {
                                 String[] hashInfo = Regex.Split(line, "\\s*\\*");
 
-                                if (hashInfo.Length.Equals(2) || Regex.Match(hashInfo[0], "[a-f0-9]{40}").Success)
+                                if (hashInfo.Length.Equals(2) && Regex.Match(hashInfo[0], "[a-f0-9]{40}").Success)
                                 {
                                     Array.Resize(ref selfUpdateInformationHash, selfUpdateInformationHash.Length + 1);
                                     selfUpdateInformationHash[selfUpdateInformationHash.Length - 1] = Regex.Replace(hashInfo[0], @"\r\n?|\n", "");
@@ -74,7 +74,7 @@ namespace Updater
                             {
                                 String[] hashInfo = Regex.Split(line, "\\s*\\*");
 
-                                if (hashInfo.Length.Equals(2) || Regex.Match(hashInfo[0], "[a-f0-9]{40}").Success)
+                                if (hashInfo.Length.Equals(2) && Regex.Match(hashInfo[0], "[a-f0-9]{40}").Success)
                                 {
 
                                     Array.Resize(ref gameUpdateInformationHash, gameUpdateInformationHash.Length + 1);
