@@ -85,7 +85,7 @@ namespace SelfUpdater
                         {
                             try
                             {
-                                if (System.Text.RegularExpressions.Regex.Match(Updater.UpdateInformaion.selfUpdateInformationFile[i], Updater.UpdaterSettings.selfUpdaterExecutable).Success)
+                                if (Updater.UpdateInformaion.selfUpdateInformationFile[i].Equals(Updater.UpdaterSettings.selfUpdaterExecutable))
                                 {
                                     System.Console.WriteLine("skipping File{0}:", Updater.UpdaterSettings.selfUpdaterExecutable);
                                     Updater.UpdateInformaion.selfHashCheck = true;
