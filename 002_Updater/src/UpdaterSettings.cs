@@ -260,8 +260,7 @@ namespace Updater
             isFlashGUIEnabled = flash;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, isFlashGUIEnabledDefaultKeyName, isFlashGUIEnabled);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, isFlashGUIEnabledDefaultKeyName, isFlashGUIEnabled);
             }
             catch (Exception e)
             {
@@ -306,8 +305,7 @@ namespace Updater
             maxOverallUploadLimit = speed;
             try
             {
-                WriteIni(IniFileDownloadSectionDefaultName, maxOverallUploadLimitDefaultKeyName, maxOverallUploadLimit);
-                return true;
+                return WriteIni(IniFileDownloadSectionDefaultName, maxOverallUploadLimitDefaultKeyName, maxOverallUploadLimit);
             }
             catch (Exception e)
             {
@@ -327,8 +325,7 @@ namespace Updater
             maxOverallDownloadLimit = speed;
             try
             {
-                WriteIni(IniFileDownloadSectionDefaultName, maxOverallDownloadLimitDefaultKeyName, maxOverallDownloadLimit);
-                return true;
+                return WriteIni(IniFileDownloadSectionDefaultName, maxOverallDownloadLimitDefaultKeyName, maxOverallDownloadLimit);
             }
             catch (Exception e)
             {
@@ -349,8 +346,7 @@ namespace Updater
             updateHost = newUpdateHost;            
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateHostDefaultKeyName, updateHost);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateHostDefaultKeyName, updateHost);
             }
             catch (Exception e)
             {
@@ -382,8 +378,7 @@ namespace Updater
             updateAlternativeHost = newUpdateHost;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateHostAlternativeDefaultKeyName, updateAlternativeHost);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateHostAlternativeDefaultKeyName, updateAlternativeHost);
             }
             catch (Exception e)
             {
@@ -404,8 +399,7 @@ namespace Updater
             updateFile = newUpdateFile;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateFileDefaultKeyName, updateFile);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateFileDefaultKeyName, updateFile);
             }
             catch (Exception e)
             {

@@ -180,8 +180,7 @@ namespace Updater
             forceLocalUpdateEnabled = forceLocal;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, forceLocalUpdateEnabledDefaultKeyName, forceLocalUpdateEnabled);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, forceLocalUpdateEnabledDefaultKeyName, forceLocalUpdateEnabled);
             }
             catch (Exception)
             {
@@ -217,8 +216,7 @@ namespace Updater
             maxOverallUploadLimit = speed;
             try
             {
-                WriteIni(IniFileDownloadSectionDefaultName, maxOverallUploadLimitDefaultKeyName, maxOverallUploadLimit);
-                return true;
+                return WriteIni(IniFileDownloadSectionDefaultName, maxOverallUploadLimitDefaultKeyName, maxOverallUploadLimit);
             }
             catch (Exception)
             {
@@ -236,8 +234,7 @@ namespace Updater
             maxOverallDownloadLimit = speed;
             try
             {
-                WriteIni(IniFileDownloadSectionDefaultName, maxOverallDownloadLimitDefaultKeyName, maxOverallDownloadLimit);
-                return true;
+                return WriteIni(IniFileDownloadSectionDefaultName, maxOverallDownloadLimitDefaultKeyName, maxOverallDownloadLimit);
             }
             catch (Exception)
             {
@@ -255,8 +252,7 @@ namespace Updater
             updateHost = newUpdateHost;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateHostDefaultKeyName, updateHost);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateHostDefaultKeyName, updateHost);
             }
             catch (Exception)
             {
@@ -274,8 +270,7 @@ namespace Updater
             updateAlternativeHost = newUpdateHost;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateHostAlternativeDefaultKeyName, updateAlternativeHost);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateHostAlternativeDefaultKeyName, updateAlternativeHost);
             }
             catch (Exception)
             {
@@ -293,8 +288,7 @@ namespace Updater
             updateFile = newUpdateFile;
             try
             {
-                WriteIni(IniFileCommonSectionDefaultName, updateFileDefaultKeyName, updateFile);
-                return true;
+                return WriteIni(IniFileCommonSectionDefaultName, updateFileDefaultKeyName, updateFile);
             }
             catch (Exception)
             {
