@@ -34,8 +34,8 @@ namespace Updater
                 UpdaterSettings.SetIsFlashGUIEnabledNoIniFileWrite(false);
                 return false;
             }
-            string value = (string)Registry.LocalMachine.OpenSubKey("SOFTWARE", RegistryKeyPermissionCheck.ReadSubTree).OpenSubKey("Classes", RegistryKeyPermissionCheck.ReadSubTree).OpenSubKey("CLSID", RegistryKeyPermissionCheck.ReadSubTree).OpenSubKey("{D27CDB6E-AE6D-11cf-96B8-444553540000}", RegistryKeyPermissionCheck.ReadSubTree).OpenSubKey("ProgID", RegistryKeyPermissionCheck.ReadSubTree).GetValue("");
-            if (Regex.Match(value, "ShockwaveFlash.ShockwaveFlash.(10|11)").Success) {
+            string value = (string)Registry.LocalMachine.OpenSubKey("SOFTWARE", RegistryKeyPermissionCheck.ReadSubTree)?.OpenSubKey("Classes", RegistryKeyPermissionCheck.ReadSubTree)?.OpenSubKey("CLSID", RegistryKeyPermissionCheck.ReadSubTree)?.OpenSubKey("{D27CDB6E-AE6D-11cf-96B8-444553540000}", RegistryKeyPermissionCheck.ReadSubTree)?.OpenSubKey("ProgID", RegistryKeyPermissionCheck.ReadSubTree)?.GetValue("");
+            if (value != null && Regex.Match(value, "ShockwaveFlash.ShockwaveFlash.(10|11)").Success) {
                 UpdaterSettings.log.Debug("Flash Version  10 OR 11 ::" + value + "::");
                 UpdaterSettings.SetIsFlashGUIEnabled(true);
                 return true;
@@ -148,7 +148,7 @@ namespace Updater
             for (int i = 0; i <= gameFilesCount; i++)
             {
                 UpdateLabel("Checking File " + UpdateInformaion.gameUpdateInformationFile[i]);
-                UpdateProgressBar(100/ (selfFilesCount+ gameFilesCount) * (selfFilesCount+ i));
+                UpdateProgressBar(100 * (selfFilesCount+ i) / Math.Max(1, selfFilesCount+ gameFilesCount));
                 if (HashCehcks.CheckFile(UpdateInformaion.gameUpdateInformationHash[i], UpdateInformaion.gameUpdateInformationFile[i]))
                 {
                     UpdateInformaion.gameHashCheck = true;
@@ -175,7 +175,7 @@ namespace Updater
             for (int i = 0; i <= selfFilesCount; i++)
             {
                 UpdateLabel("Checking File " + UpdateInformaion.selfUpdateInformationFile[i]);
-                UpdateProgressBar(100/(selfFilesCount+UpdateInformaion.gameUpdateInformationFile.Length-1) * i);
+                UpdateProgressBar(100 * i / Math.Max(1, selfFilesCount+UpdateInformaion.gameUpdateInformationFile.Length-1));
                 if (!HashCehcks.CheckFile(UpdateInformaion.selfUpdateInformationHash[i], UpdateInformaion.selfUpdateInformationFile[i]))
                 {
                     if (Regex.Match(UpdateInformaion.selfUpdateInformationFile[i], UpdaterSettings.selfUpdaterExecutable).Success)
