@@ -62,6 +62,10 @@ namespace Updater
                 UpdaterSettings.log.Error(MainClass.updateProtocl + " Port  in not open on host " + hostname,ex);
                 return false;
             }
+            finally
+            {
+                TCPclient.Close();
+            }
         }
 
         public static bool CheckForInternetConnection()

@@ -104,7 +104,9 @@ namespace Updater
          try
          {
 
-            byte[] data = new WebClient().DownloadData(@UpdateInformaion.torrentUrl);
+            byte[] data;
+            using (WebClient client = new WebClient())
+               data = client.DownloadData(@UpdateInformaion.torrentUrl);
             torrent = Torrent.Load(data);
             UpdaterSettings.log.Info("Torrent Hash info::" + torrent.InfoHash.ToString());
             TorrentManager tman = new TorrentManager(torrent, downloadsPath, defaults);
@@ -114,6 +116,7 @@ namespace Updater
          catch (System.Exception ex)
          {
             UpdaterSettings.log.Error("invalid torrent or fail to add torrent", ex);
+            engine.Dispose();
             torrentClientState = false;
             return;
          }
@@ -134,6 +137,7 @@ namespace Updater
          {
             try
             {
+               NatUtility.DeviceFound -= DeviceFound;
                NatUtility.DeviceFound += DeviceFound;
                NatUtility.StartDiscovery();
             }
@@ -187,7 +191,7 @@ namespace Updater
                if (result == true)
                {
                   if (UpdateInformaion.gameUpdateInformationFile.SequenceEqual(f)
-                      ||
+                      &&
                           UpdateInformaion.gameUpdateInformationHash.SequenceEqual(a)
                       )
                   {
