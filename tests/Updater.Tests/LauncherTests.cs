@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
+using MonoTorrent.Client;
 using Updater;
 using Xunit;
 
@@ -22,7 +26,6 @@ public class LauncherTests : UpdaterFolder
         MainClass.isFlashActivexInstalled();
         gui = new NoFlashGUI();
         UpdateInformaion.gameHashCheck = false;
-        MainClass.skipSelfUpdate = false;
     }
 
     private static bool WaitFor(Func<bool> condition)
@@ -72,6 +75,37 @@ public class LauncherTests : UpdaterFolder
     }
 
     [Fact]
+    public void FlashGUIFileWithoutTheFlashControlFallsBackToThePlainWindow()
+    {
+        Write("GALLAVOLauncher.swf", "swf");
+
+        Assert.False(MainClass.isFlashActivexInstalled());
+    }
+
+    [Fact]
+    public void ConnectivityFallsBackToTheAlternativeDefaultHost()
+    {
+        string alternativeDefault = UpdaterSettings.updateHostAlternativeDefaultValue;
+        UpdaterSettings.SetUpdateHost("update.invalid");
+        UpdaterSettings.SetUpdateAlternativeHost("alternativeupdate.invalid");
+        TcpListener updateServer = new TcpListener(IPAddress.Loopback, 80);
+        updateServer.Start();
+        try
+        {
+            UpdaterSettings.updateHostAlternativeDefaultValue = "127.0.0.1";
+            MainClass.Initialize();
+
+            Assert.True(ConnectivityCheck.isConnectivityOK);
+            Assert.Equal("127.0.0.1", UpdaterSettings.GetUpdateHost());
+        }
+        finally
+        {
+            updateServer.Stop();
+            UpdaterSettings.updateHostAlternativeDefaultValue = alternativeDefault;
+        }
+    }
+
+    [Fact]
     public void WindowWithEveryHostUnreachableTurnsLocalUpdateOn()
     {
         UpdaterSettings.SetUpdateHost("update.invalid");
@@ -100,6 +134,24 @@ public class LauncherTests : UpdaterFolder
 
         Assert.Equal("new", Read("GarriVia.exe"));
         Assert.True(UpdateInformaion.gameHashCheck);
+    }
+
+    [Fact]
+    public void GameCheckShowsProgressForOneFileAndForMoreThanAHundred()
+    {
+        MainClass.selfFilesCount = 0;
+        UpdateInformaion.AlayzeUpdateFileContent("#SelfUpdate\n/*Section*/\n/*Section*/\n#HASHFILES=1\n" + Write("../GALLAVO/GALLAVO.exe", "game") + " *../GALLAVO/GALLAVO.exe\n");
+        MainClass.GameUpdate();
+        Assert.True(UpdateInformaion.gameHashCheck);
+
+        StringBuilder files = new StringBuilder("#HASHFILES=150\n");
+        for (int i = 0; i < 150; i++)
+        {
+            files.Append(Write("../GALLAVO/GALLAVO_Data/level" + i + ".txt", "level") + " *../GALLAVO/GALLAVO_Data/level" + i + ".txt\n");
+        }
+        UpdateInformaion.AlayzeUpdateFileContent("#SelfUpdate\n/*Section*/\n/*Section*/\n" + files);
+        MainClass.GameUpdate();
+        Assert.Equal(100, MainClass.curentProgress);
     }
 
     [Fact]
@@ -155,6 +207,35 @@ public class LauncherTests : UpdaterFolder
     }
 
     [Fact]
+    public void ANewGameHashRestartsTheTorrentDownload()
+    {
+        string update = "#SelfUpdate\n/*Section*/\nhttp://{0}/GALLAVO.torrent\n/*Section*/\n#HASHFILES=1\n{1} *../GALLAVO/GALLAVO.exe\n";
+        Served["/GALLAVO.torrent"] = Encoding.ASCII.GetBytes("d8:announce27:http://127.0.0.1:1/announce4:infod6:lengthi4e4:name7:GALLAVO12:piece lengthi16384e6:pieces20:" + new string('a', 20) + "ee");
+        Serve();
+        Served["/update.sha1"] = Encoding.UTF8.GetBytes(string.Format(update, Host, new string('a', 40)));
+        UpdaterSettings.SetUpdateHost(Host);
+        UpdateInformaion.AlayzeUpdateFileContent(string.Format(update, Host, new string('a', 40)));
+        UpdaterSettings.recheckInterval = 0;
+        MainClass.curentLabael = "";
+        Thread download = new Thread(MainClass.StartTorrent);
+        download.Start();
+        try
+        {
+            Assert.True(WaitFor(() => MainClass.curentLabael.StartsWith("Progress")));
+            List<TorrentManager> first = UpdaterTorrentClient.torrents;
+            Served["/update.sha1"] = Encoding.UTF8.GetBytes(string.Format(update, Host, new string('b', 40)));
+            Assert.True(WaitFor(() => UpdaterTorrentClient.torrents != first && MainClass.curentLabael.StartsWith("Progress")));
+        }
+        finally
+        {
+            UpdaterSettings.recheckInterval = 20;
+            UpdaterTorrentClient.torrents.ForEach(manager => manager.Stop());
+            download.Join(TimeSpan.FromMinutes(1));
+            UpdaterTorrentClient.engine.Dispose();
+        }
+    }
+
+    [Fact]
     public void GameIsDownloadedByTorrentFromTheUpdateServer()
     {
         string selfDir = Path.Combine(Root, "published");
@@ -193,6 +274,7 @@ public class LauncherTests : UpdaterFolder
         }
         finally
         {
+            MainClass.skipSelfUpdate = false;
             Process.Start("kill", server.Id.ToString()).WaitForExit();
             server.WaitForExit(10000);
         }
