@@ -212,9 +212,10 @@ public class LauncherTests : UpdaterFolder
         string update = "#SelfUpdate\n/*Section*/\nhttp://{0}/GALLAVO.torrent\n/*Section*/\n#HASHFILES=1\n{1} *../GALLAVO/GALLAVO.exe\n";
         Served["/GALLAVO.torrent"] = Encoding.ASCII.GetBytes("d8:announce27:http://127.0.0.1:1/announce4:infod6:lengthi4e4:name7:GALLAVO12:piece lengthi16384e6:pieces20:" + new string('a', 20) + "ee");
         Serve();
-        Served["/update.sha1"] = Encoding.UTF8.GetBytes(string.Format(update, Host, new string('a', 40)));
+        string current = string.Format(update, Host, new string('a', 40));
+        Served["/update.sha1"] = Encoding.UTF8.GetBytes(current);
         UpdaterSettings.SetUpdateHost(Host);
-        UpdateInformaion.AlayzeUpdateFileContent(string.Format(update, Host, new string('a', 40)));
+        UpdateInformaion.AlayzeUpdateFileContent(current);
         UpdaterSettings.recheckInterval = 0;
         MainClass.curentLabael = "";
         Thread download = new Thread(MainClass.StartTorrent);
