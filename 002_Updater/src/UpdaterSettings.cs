@@ -696,8 +696,7 @@ namespace Updater
         /// <returns>right value or default fall back</returns>
         public static string ReadIni(string Section, string key, string defaultvalue)
         {
-            string result = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return result;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
 
         /// <summary>
@@ -710,8 +709,7 @@ namespace Updater
         /// <returns>right value or default fall back</returns>
         public static int ReadIni(string Section, string key, int defaultvalue)
         {
-            int result = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return result;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
 
         /// <summary>
@@ -724,8 +722,7 @@ namespace Updater
         /// <returns>right value or default fall back</returns>
         public static bool ReadIni(string Section, string key, bool defaultvalue)
         {
-            bool result = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return result;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
 
         /// <summary>
@@ -738,8 +735,7 @@ namespace Updater
         /// <returns>right value or default fall back</returns>
         public static double ReadIni(string Section, string key, double defaultvalue)
         {
-            double result = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return result;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
 
         /// <summary>
@@ -748,11 +744,11 @@ namespace Updater
         /// </summary>
         /// <param name="Section">section</param>
         /// <param name="key"> key</param>
-        /// <param name="defaultvalue">default value if section or key are not presnet</param>
+        /// <param name="value">value to write</param>
         /// <returns>true on succces false on failure</returns>
-        public static bool WriteIni(string Section, string key, string defaultvalue)
+        public static bool WriteIni(string Section, string key, string value)
         {            
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try    
             {
                 IniSettingsFile.Flush();
@@ -772,11 +768,11 @@ namespace Updater
         /// </summary>
         /// <param name="Section">section</param>
         /// <param name="key"> key</param>
-        /// <param name="defaultvalue">default value if section or key are not presnet</param>
+        /// <param name="value">value to write</param>
         /// <returns>true on succces false on failure</returns>
-        public static bool WriteIni(string Section, string key, int defaultvalue)
+        public static bool WriteIni(string Section, string key, int value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);            
+            IniSettingsFile.SetValue(Section, key, value);            
             try              
             {
                 IniSettingsFile.Flush();                
@@ -795,11 +791,11 @@ namespace Updater
         /// </summary>
         /// <param name="Section">section</param>
         /// <param name="key"> key</param>
-        /// <param name="defaultvalue">default value if section or key are not presnet</param>
+        /// <param name="value">value to write</param>
         /// <returns>true on succces false on failure</returns>
-        public static bool WriteIni(string Section, string key, bool defaultvalue)
+        public static bool WriteIni(string Section, string key, bool value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);            
+            IniSettingsFile.SetValue(Section, key, value);            
             try
             {
                 IniSettingsFile.Flush();
@@ -818,11 +814,11 @@ namespace Updater
         /// </summary>
         /// <param name="Section">section</param>
         /// <param name="key"> key</param>
-        /// <param name="defaultvalue">default value if section or key are not presnet</param>
+        /// <param name="value">value to write</param>
         /// <returns>true on succces false on failure</returns>
-        public static bool WriteIni(string Section, string key, double defaultvalue)
+        public static bool WriteIni(string Section, string key, double value)
         {            
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try
             {
                 IniSettingsFile.Flush();

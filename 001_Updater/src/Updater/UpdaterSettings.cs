@@ -494,28 +494,24 @@ namespace Updater
 
         public static string ReadIni(string Section, string key, string defaultvalue)
         {
-            string valueFromIni = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return valueFromIni;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
         public static int ReadIni(string Section, string key, int defaultvalue)
         {
-            int valueFromIni = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return valueFromIni;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
         public static bool ReadIni(string Section, string key, bool defaultvalue)
         {
-            bool valueFromIni = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return valueFromIni;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
         public static double ReadIni(string Section, string key, double defaultvalue)
         {
-            double valueFromIni = IniSettingsFile.GetValue(Section, key, defaultvalue);
-            return valueFromIni;
+            return IniSettingsFile.GetValue(Section, key, defaultvalue);
         }
 
-        public static bool WriteIni(string Section, string key, string defaultvalue)
+        public static bool WriteIni(string Section, string key, string value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try
             {
                 IniSettingsFile.Flush();
@@ -526,9 +522,9 @@ namespace Updater
                 return false;
             }
         }
-        public static bool WriteIni(string Section, string key, int defaultvalue)
+        public static bool WriteIni(string Section, string key, int value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try
             {
                 IniSettingsFile.Flush();
@@ -539,9 +535,9 @@ namespace Updater
                 return false;
             }
         }
-        public static bool WriteIni(string Section, string key, bool defaultvalue)
+        public static bool WriteIni(string Section, string key, bool value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try
             {
                 IniSettingsFile.Flush();
@@ -552,9 +548,9 @@ namespace Updater
                 return false;
             }
         }
-        public static bool WriteIni(string Section, string key, double defaultvalue)
+        public static bool WriteIni(string Section, string key, double value)
         {
-            IniSettingsFile.SetValue(Section, key, defaultvalue);
+            IniSettingsFile.SetValue(Section, key, value);
             try
             {
                 IniSettingsFile.Flush();
