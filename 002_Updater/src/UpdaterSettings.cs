@@ -62,7 +62,7 @@ namespace Updater
         public static string curentLabael = "";
         public static int curentProgress = 0;
         public static int recheckInterval = 20;
-        public static string oldgameClientDataDir = gameClientDirDefaultValue + "/GALLAVO_Data";
+        public static string oldgameClientDataDir = gameClientDirDefaultValue + "/" + gameClientDataDir;
 
         //log values
         private static string gameClientDir;
@@ -233,7 +233,7 @@ namespace Updater
         public static int GetMaxSelfUpdateRetryes() {
             
 
-            if (maxSelfUpdateRetryes < 0 || maxSelfUpdateRetryes > 10)
+            if (maxSelfUpdateRetryes < 0 || maxSelfUpdateRetryes > maxSelfUpdateRetryesDefaultValue)
             {
                 maxSelfUpdateRetryes = maxSelfUpdateRetryesDefaultValue;
             }
@@ -495,7 +495,7 @@ namespace Updater
             {
                 maxRetryes = maxSelfUpdateRetryesDefaultValue;
             }
-            if (maxRetryes < 0 || maxRetryes > 10)
+            if (maxRetryes < 0 || maxRetryes > maxSelfUpdateRetryesDefaultValue)
             {
                 maxRetryes = maxSelfUpdateRetryesDefaultValue;
             }
