@@ -48,11 +48,11 @@ namespace Updater
          AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
          {
 
-            UpdaterSettings.log.Debug(" UnhandledException" + ((Exception)e.ExceptionObject)); };
+            UpdaterSettings.log.Debug(" UnhandledException" + e.ExceptionObject); };
          Thread.GetDomain().UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
          {
 
-            UpdaterSettings.log.Debug(" UnhandledException" + ((Exception)e.ExceptionObject)); };
+            UpdaterSettings.log.Debug(" UnhandledException" + e.ExceptionObject); };
 
 
 
@@ -70,9 +70,7 @@ namespace Updater
          EngineSettings es = new EngineSettings(downloadsPath, port);
          es.PreferEncryption = false;
          es.AllowedEncryption = MonoTorrent.Client.Encryption.EncryptionTypes.All;
-         int desiredRate = UpdaterSettings.GetMaxOverallDownloadLimit();
-         int desiredRate2 = UpdaterSettings.GetMaxOverallUploadLimit();
-         TorrentSettings defaults = new TorrentSettings(4, 150, desiredRate * 1024, desiredRate2 * 1024);
+         TorrentSettings defaults = new TorrentSettings(4, 150, UpdaterSettings.GetMaxOverallDownloadLimit() * 1024, UpdaterSettings.GetMaxOverallUploadLimit() * 1024);
 
          engine = new ClientEngine(es);
 
@@ -106,7 +104,7 @@ namespace Updater
 
             byte[] data;
             using (WebClient client = new WebClient())
-               data = client.DownloadData(@UpdateInformaion.torrentUrl);
+               data = client.DownloadData(UpdateInformaion.torrentUrl);
             torrent = Torrent.Load(data);
             UpdaterSettings.log.Info("Torrent Hash info::" + torrent.InfoHash.ToString());
             TorrentManager tman = new TorrentManager(torrent, downloadsPath, defaults);
@@ -158,7 +156,6 @@ namespace Updater
          const double progressPrecision = 0;
          DateTime startTime = DateTime.Now;
          bool loop = true;
-         StringBuilder sb = new StringBuilder(1024);
          while (loop)
          {
 
@@ -184,15 +181,14 @@ namespace Updater
             TimeSpan timeDiff = DateTime.Now - startTime;
             if (timeDiff.TotalMinutes > UpdaterSettings.recheckInterval)
             {
-               var a = UpdateInformaion.gameUpdateInformationHash;
-               var f = UpdateInformaion.gameUpdateInformationFile;
+               var previousHashes = UpdateInformaion.gameUpdateInformationHash;
+               var previousFiles = UpdateInformaion.gameUpdateInformationFile;
                string httpMessage = Http.HttpRead(MainClass.updateProtocl, UpdaterSettings.GetUpdateHost(), UpdaterSettings.GetUpdateFile(), UpdaterSettings.GetUpdateFile(), true);
-               bool result = UpdateInformaion.AlayzeUpdateFileContent(httpMessage);
-               if (result == true)
+               if (UpdateInformaion.AlayzeUpdateFileContent(httpMessage))
                {
-                  if (UpdateInformaion.gameUpdateInformationFile.SequenceEqual(f)
+                  if (UpdateInformaion.gameUpdateInformationFile.SequenceEqual(previousFiles)
                       &&
-                          UpdateInformaion.gameUpdateInformationHash.SequenceEqual(a)
+                          UpdateInformaion.gameUpdateInformationHash.SequenceEqual(previousHashes)
                       )
                   {
                      startTime = DateTime.Now;
@@ -319,8 +315,8 @@ namespace Updater
       }
       private static void DeviceLost(object sender, DeviceEventArgs args)
       {
-         INatDevice e = args.Device;
-         UpdaterSettings.log.Info("Device Lost, Type:" + e.GetType().Name);
+         INatDevice device = args.Device;
+         UpdaterSettings.log.Info("Device Lost, Type:" + device.GetType().Name);
       }
    }
 }
