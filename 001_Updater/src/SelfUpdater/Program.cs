@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading;
 using Updater;
-using SelfUpdater;
 
 namespace SelfUpdater
 {

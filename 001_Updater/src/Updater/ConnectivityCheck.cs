@@ -14,7 +14,7 @@ namespace Updater
         public static string ncsi_txt =  "Microsoft NCSI";
 
         public static int lan100Mbps = 100000000;
-        public static int lan1Gbps  = 1000000001;
+        public static int lan1Gbps  = 1000000000;
 
 
 
@@ -103,9 +103,9 @@ namespace Updater
         {
             try
             {
-                var Response = Http.HttpRead("http", "www.msftncsi.com", "ncsi.txt", "", false);
-                Console.WriteLine("response frome http://www.msftncsi.com/ncsi.txt ::" + Response);
-                if (Response.Equals(ncsi_txt))
+                var response = Http.HttpRead("http", "www.msftncsi.com", "ncsi.txt", "", false);
+                Console.WriteLine("response frome http://www.msftncsi.com/ncsi.txt ::" + response);
+                if (response.Equals(ncsi_txt))
                 { 
                     return true; 
                 }

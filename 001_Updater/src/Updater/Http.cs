@@ -23,15 +23,13 @@ namespace Updater
                 using (Stream answer = response.GetResponseStream())
                 {
 
-                    String str = null;
                     int count = 0;
                     do
                     {
                         count = answer.Read(buffer, 0, buffer.Length);
                         if (count != 0)
                         {
-                            str = System.Text.Encoding.ASCII.GetString(buffer, 0, count);
-                            result.Append(str);
+                            result.Append(System.Text.Encoding.ASCII.GetString(buffer, 0, count));
 
                         }
 
@@ -40,11 +38,11 @@ namespace Updater
 
                     if (saveToFile)
                     {
-                        using (StreamWriter fileWritter = new StreamWriter(Path.GetFullPath(fileName)))
+                        using (StreamWriter fileWriter = new StreamWriter(Path.GetFullPath(fileName)))
                         {
                             try
                             {
-                                fileWritter.Write(result.ToString());
+                                fileWriter.Write(result.ToString());
                             }
                             catch (Exception ) { }
                         }
@@ -60,12 +58,7 @@ namespace Updater
             }
             catch (WebException we)
             {
-                if (we.Status == WebExceptionStatus.ProtocolError && we.Response != null)
-                {
-                    HttpWebResponse resp = (HttpWebResponse)we.Response;
-                   var stat = resp.StatusCode;
-                }
-                return "http Read error:" + we.Message.ToString();
+                return "http Read error:" + we.Message;
             }
 
         }

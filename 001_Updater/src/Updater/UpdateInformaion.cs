@@ -24,16 +24,16 @@ namespace Updater
         
         public static  bool AlayzeUpdateFileContent(string updateFileContent)
         {
-            string[] sectionbreaker = Regex.Split(updateFileContent, "/\\*Section\\*/");
+            string[] sections = Regex.Split(updateFileContent, "/\\*Section\\*/");
 
-            if (sectionbreaker.Length.Equals(3))
+            if (sections.Length.Equals(3))
             {
                 Array.Resize(ref selfUpdateInformationHash, 0);
                 Array.Resize(ref selfUpdateInformationFile, 0);
 
                 Array.Resize(ref gameUpdateInformationHash, 0);
                 Array.Resize(ref gameUpdateInformationFile, 0);
-                foreach (string section in sectionbreaker)
+                foreach (string section in sections)
                 {
 
                     if (Regex.Match(section, "#SelfUpdate").Success)
@@ -93,7 +93,7 @@ namespace Updater
           { return false;
           }
           
-            return (gameUpdateInformationFile.Length > 0 || gameUpdateInformationHash.Length > 0 || !string.IsNullOrEmpty(torrentUrl) || selfUpdateInformationFile.Length > 0 || selfUpdateInformationHash.Length > 0) ? true : false;
+            return gameUpdateInformationFile.Length > 0 || gameUpdateInformationHash.Length > 0 || !string.IsNullOrEmpty(torrentUrl) || selfUpdateInformationFile.Length > 0 || selfUpdateInformationHash.Length > 0;
         }
     }
     
