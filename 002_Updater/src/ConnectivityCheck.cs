@@ -38,7 +38,7 @@ namespace Updater
 
         public static bool CheckUpdateServersConnection(string hostname, string target)
         {
-            TcpClient TCPclient = new TcpClient();
+            TcpClient tcpClient = new TcpClient();
             int port;
             switch (MainClass.updateProtocl)
             {
@@ -54,7 +54,7 @@ namespace Updater
             }
             try
             {
-                TCPclient.Connect(hostname, port);
+                tcpClient.Connect(hostname, port);
                 return true;
             }
             catch (Exception ex)
@@ -64,7 +64,7 @@ namespace Updater
             }
             finally
             {
-                TCPclient.Close();
+                tcpClient.Close();
             }
         }
 
@@ -116,15 +116,15 @@ namespace Updater
         {
             try
             {
-                string resposne = Http.HttpRead("http", "www.msftncsi.com", "ncsi.txt", "", false);
-                System.Console.WriteLine("response frome http://www.msftncsi.com/ncsi.txt ::" + resposne);
-                if (resposne.Equals(ncsi_txt))
+                string response = Http.HttpRead("http", "www.msftncsi.com", "ncsi.txt", "", false);
+                System.Console.WriteLine("response frome http://www.msftncsi.com/ncsi.txt ::" + response);
+                if (response.Equals(ncsi_txt))
                 {
                     return true;
                 }
                 else
                 {
-                    UpdaterSettings.log.Error("NCSI performs a DNS lookup on www.msftncsi.com, then requests http://www.msftncsi.com/ncsi.txt. This file is a plain-text file and contains only the text 'Microsoft NCSI'. resposne was::" + resposne);
+                    UpdaterSettings.log.Error("NCSI performs a DNS lookup on www.msftncsi.com, then requests http://www.msftncsi.com/ncsi.txt. This file is a plain-text file and contains only the text 'Microsoft NCSI'. resposne was::" + response);
                     return false;
                 }
             }

@@ -187,13 +187,13 @@ namespace Updater
                             continue;
                         }
                         UpdaterSettings.log.Debug("downloading file::" + updateProtocl + "://" + UpdaterSettings.GetUpdateHost() + "/" + UpdateInformaion.selfUpdateInformationFile[i] + "/0x" + UpdateInformaion.selfUpdateInformationHash[i].ToUpper());
-                        using (WebClient Client = new WebClient())
+                        using (WebClient client = new WebClient())
                         {
                             try
                             {
                                 UpdateLabel("Downloading file " + UpdateInformaion.selfUpdateInformationFile[i]);
-                                Client.DownloadFile(updateProtocl+"://" + UpdaterSettings.GetUpdateHost() + "/" + UpdateInformaion.selfUpdateInformationFile[i] + "/0x" + UpdateInformaion.selfUpdateInformationHash[i].ToUpper(), Path.GetFullPath(UpdateInformaion.selfUpdateInformationFile[i]));
-                                while (Client.IsBusy)
+                                client.DownloadFile(updateProtocl+"://" + UpdaterSettings.GetUpdateHost() + "/" + UpdateInformaion.selfUpdateInformationFile[i] + "/0x" + UpdateInformaion.selfUpdateInformationHash[i].ToUpper(), Path.GetFullPath(UpdateInformaion.selfUpdateInformationFile[i]));
+                                while (client.IsBusy)
                                 {
                                     Thread.Sleep(100);
                                 }
@@ -331,9 +331,8 @@ namespace Updater
             try
             {
                 StreamReader streamReader = new StreamReader(filename);
-                string data = streamReader.ReadToEnd();
+                updateFileContent = streamReader.ReadToEnd();
                 streamReader.Close();
-                updateFileContent = data;
             }
             catch (Exception ex)
             {
