@@ -265,7 +265,6 @@ namespace Updater
       #endregion
       public static void shutdown()
       {
-         MonoTorrent.BEncoding.BEncodedDictionary fastResume = new MonoTorrent.BEncoding.BEncodedDictionary();
          for (int i = 0; i < torrents.Count; i++)
          {
             torrents[i].Stop();
