@@ -5,14 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using MonoTorrent.BEncoding;
-
-namespace MonoTorrent.BEncoding
-{
-    public class BEncodedDictionary : Dictionary<string, object>
-    {
-    }
-}
 
 namespace MonoTorrent.Common
 {
@@ -49,12 +41,12 @@ namespace MonoTorrent.Common
         public static Torrent Load(byte[] data)
         {
             int position = 0, infoStart = 0, infoEnd = 0;
-            BEncodedDictionary metainfo = Parse(data, ref position, ref infoStart, ref infoEnd) as BEncodedDictionary;
-            if (metainfo == null || position != data.Length || !(metainfo.ContainsKey("info") && metainfo["info"] is BEncodedDictionary))
+            Dictionary<string, object> metainfo = Parse(data, ref position, ref infoStart, ref infoEnd) as Dictionary<string, object>;
+            if (metainfo == null || position != data.Length || !(metainfo.ContainsKey("info") && metainfo["info"] is Dictionary<string, object>))
             {
                 throw new FormatException("The data is not a torrent");
             }
-            BEncodedDictionary info = (BEncodedDictionary)metainfo["info"];
+            Dictionary<string, object> info = (Dictionary<string, object>)metainfo["info"];
             int fileCount = info.ContainsKey("files") ? ((List<object>)info["files"]).Count : 1;
             using (SHA1 sha1 = SHA1.Create())
             {
@@ -88,7 +80,7 @@ namespace MonoTorrent.Common
                     position++;
                     return list;
                 case 'd':
-                    BEncodedDictionary dictionary = new BEncodedDictionary();
+                    Dictionary<string, object> dictionary = new Dictionary<string, object>();
                     position++;
                     while (position < data.Length && data[position] != 'e')
                     {
